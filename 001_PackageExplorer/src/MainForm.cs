@@ -9,6 +9,8 @@ namespace PackageExplorer {
     using System.Windows.Forms;
 
     using PackageExplorer.Core;
+    using PackageExplorer.Editors;
+    using PackageExplorer.Inspectors;
     using WeifenLuo.WinFormsUI;
 
     public class MainForm : Form {
@@ -34,6 +36,18 @@ namespace PackageExplorer {
 
         public MainForm() {
             this.InitializeComponent();
+
+            // Each tool window shows itself in the dock panel when its inspector is shown.
+            var documentExplorer = new Inspector(this, "Document Explorer");
+            new DocumentInspector(this.dockPanel1, documentExplorer);
+            documentExplorer.Show();
+            var properties = new Inspector(this, "Properties");
+            new PropertyInspector(this.dockPanel1, properties);
+            properties.Show();
+
+            PackageExplorer.Core.Application.Instance.Editors.ItemAdded += this.Editors_ItemAdded;
+            // Activating an editor's window activates the editor, so the tree selects its part.
+            this.dockPanel1.ActiveDocumentChanged += (sender, e) => (this.dockPanel1.ActiveDocument as EditorWindow)?.Editor?.Activate();
         }
 
         protected override void Dispose(bool disposing) {
@@ -61,6 +75,22 @@ namespace PackageExplorer {
             this.toolStripContainer1.Size = new Size(792, 566);
             this.toolStripContainer1.TabIndex = 0;
             this.toolStripContainer1.Text = "toolStripContainer1";
+            // 
+            // File menu
+            // 
+            MenuStrip menuStrip = new MenuStrip();
+            ToolStripMenuItem fileMenuItem = new ToolStripMenuItem("&File");
+            // The shortcut keys are set as properties: Mono drops the constructor's.
+            ToolStripMenuItem openMenuItem = new ToolStripMenuItem("&Open...", null, (sender, e) => PackageExplorer.Core.Application.Instance.Events.ShowOpenFileDialog());
+            openMenuItem.ShortcutKeys = Keys.Control | Keys.O;
+            ToolStripMenuItem saveMenuItem = new ToolStripMenuItem("&Save", null, (sender, e) => PackageExplorer.Core.Application.Instance.ActiveDocument?.Save());
+            saveMenuItem.ShortcutKeys = Keys.Control | Keys.S;
+            fileMenuItem.DropDownItems.Add(openMenuItem);
+            fileMenuItem.DropDownItems.Add(saveMenuItem);
+            fileMenuItem.DropDownItems.Add(new ToolStripMenuItem("Save &As...", null, (sender, e) => PackageExplorer.Core.Application.Instance.Events.ShowSaveAsFileDialog()));
+            menuStrip.Items.Add(fileMenuItem);
+            this.toolStripContainer1.TopToolStripPanel.Controls.Add(menuStrip);
+            this.MainMenuStrip = menuStrip;
             // 
             // dockPanel1
             // 
@@ -110,9 +140,10 @@ namespace PackageExplorer {
                     // if we can't load the previous window size/position/state for some reason, just ignore, and the default will get used
                 }
             };
-            // Reload raises SettingsLoaded, which applies the saved window state through the
-            // handler above.
+            // Reload only drops the cached values; the read after it loads them again and raises
+            // SettingsLoaded, which applies the saved window state through the handler above.
             PackageExplorer.Properties.Settings.Default.Reload();
+            _ = PackageExplorer.Properties.Settings.Default.WindowState;
 
             PackageExplorer.Core.Application.Instance.Events.OpenFileDialog += (sender, e) => this.ShowOpenFileDialog();
             PackageExplorer.Core.Application.Instance.Events.SaveAsFileDialog += (sender, e) => this.ShowSaveAsDialog();
@@ -147,6 +178,21 @@ namespace PackageExplorer {
             PackageExplorer.Properties.Settings.Default.WindowState = state;
         }
         
+        private void Editors_ItemAdded(object sender, ItemEventArgs<Editor> e) {
+            // The window of the editor's kind is made over the dock panel and loaded from the part.
+            EditorWindow window;
+            if (e.Item.EditorID == SystemGuids.XmlEditor) {
+                window = new XmlEditor(this.dockPanel1, e.Item);
+            } else if (e.Item.EditorID == SystemGuids.BrowserEditor) {
+                window = new BrowserEditor(this.dockPanel1, e.Item);
+            } else if (e.Item.EditorID == SystemGuids.ImageEditor) {
+                window = new ImageEditor(this.dockPanel1, e.Item);
+            } else {
+                window = new BinaryEditor(this.dockPanel1, e.Item);
+            }
+            e.Item.Attach(window);
+        }
+
         private void ShowOpenFileDialog() {
             using (OpenFileDialog dialog = new OpenFileDialog()) {
                 dialog.Multiselect = true;

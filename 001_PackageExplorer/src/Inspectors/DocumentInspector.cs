@@ -149,10 +149,9 @@ namespace PackageExplorer.Inspectors
                         validateItem.Click += ValidateItem_Click;
                         contextMenuStrip.Items.Add(validateItem);
 
-                        // This item is built but never added to the menu, so Remove is not
-                        // offered.
                         ToolStripMenuItem removeItem = new ToolStripMenuItem("Remove");
                         removeItem.Click += RemoveItem_Click;
+                        contextMenuStrip.Items.Add(removeItem);
                     }
                 }
                 else
@@ -165,9 +164,9 @@ namespace PackageExplorer.Inspectors
                     validateItem.Click += ValidateItem_Click;
                     contextMenuStrip.Items.Add(validateItem);
                 }
-                // e.Location is relative to the tree control, which fills this window, so this
-                // window's PointToScreen places the menu at the click point.
-                contextMenuStrip.Show(this.PointToScreen(e.Location));
+                // e.Location is relative to the tree control, so the tree's PointToScreen places the
+                // menu at the click point.
+                contextMenuStrip.Show(_documentTree.PointToScreen(e.Location));
             }
         }
 
@@ -230,8 +229,8 @@ namespace PackageExplorer.Inspectors
 
         private void RemoveItem_Click(object sender, EventArgs e)
         {
-            // This handler is never attached to a menu item, and it reads SelectedNode without a
-            // null check.
+            // The menu is only shown over a selected node, so SelectedNode is read without a null
+            // check.
             if (_documentTree.SelectedNode.Level > 0)
             {
                 DocumentPart part = (DocumentPart)_documentTree.SelectedNode.Tag;

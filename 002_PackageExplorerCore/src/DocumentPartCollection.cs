@@ -1,0 +1,6 @@
+namespace PackageExplorer.Core
+{
+	public class DocumentPartCollection : ItemCollection<DocumentPart>
+	{
+	}
+}

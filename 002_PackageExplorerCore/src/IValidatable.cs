@@ -1,0 +1,7 @@
+namespace PackageExplorer.Core
+{
+	public interface IValidatable
+	{
+		void Validate();
+	}
+}
