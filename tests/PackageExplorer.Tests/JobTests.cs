@@ -41,6 +41,11 @@ namespace PackageExplorer.Tests
 		{
 			Start.Run((form, answers) =>
 			{
+				// A placement is stored when it changes, so the window first leaves the one that the
+				// last run stored, and the stored values go back to their defaults.
+				form.Location = new Point(10, 10);
+				form.Size = new Size(300, 200);
+				PackageExplorer.Properties.Settings.Default.Reset();
 				form.Location = new Point(40, 50);
 				form.Size = new Size(640, 480);
 				form.Close();
@@ -191,7 +196,7 @@ namespace PackageExplorer.Tests
 				Assert.StartsWith("WordProcessingML Documents", fileType[0]);
 				Assert.Equal(copy, document.Path);
 				Assert.Equal("copy.dotx", Tree(form).Nodes[0].Text);
-				Assert.True(File.Exists(copy));
+				Assert.Equal("Saved", Start.Title(copy));
 			});
 		}
 
@@ -280,12 +285,12 @@ namespace PackageExplorer.Tests
 
 				answers.Replies.Enqueue(DialogResult.Cancel);
 				Start.Handle(explorer, "CloseMenuItem_Click", null, EventArgs.Empty);
-				Assert.Equal(1, tree.Nodes.Count);
+				Assert.Single(tree.Nodes);
 				Assert.Empty(answers.Replies);
 
 				answers.Replies.Enqueue(DialogResult.No);
 				Start.Handle(explorer, "CloseMenuItem_Click", null, EventArgs.Empty);
-				Assert.Equal(0, tree.Nodes.Count);
+				Assert.Empty(tree.Nodes);
 				Assert.Null(Panel(form).ActiveDocument);
 				Assert.Null(Start.Find<PropertyGrid>(form).SelectedObject);
 				Assert.Null(Core.Application.Instance.ActiveDocument);
@@ -296,7 +301,7 @@ namespace PackageExplorer.Tests
 				tree.SelectedNode = tree.Nodes[0];
 				answers.Replies.Enqueue(DialogResult.Yes);
 				Start.Handle(explorer, "CloseMenuItem_Click", null, EventArgs.Empty);
-				Assert.Equal(0, tree.Nodes.Count);
+				Assert.Empty(tree.Nodes);
 				Assert.Equal("Closed", Start.Title(path));
 			});
 		}
