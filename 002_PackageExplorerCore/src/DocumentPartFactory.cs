@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO.Packaging;
 
@@ -31,7 +32,7 @@ namespace PackageExplorer.Core
 					continue;
 				}
 
-				System.Uri partUri = PackUriHelper.ResolvePartUri(relationship.SourceUri, relationship.TargetUri);
+				Uri partUri = PackUriHelper.ResolvePartUri(relationship.SourceUri, relationship.TargetUri);
 				if (!package.PartExists(partUri))
 				{
 					continue;

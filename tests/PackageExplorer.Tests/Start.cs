@@ -103,7 +103,7 @@ namespace PackageExplorer.Tests
 		/// </summary>
 		public static string MakePackage(string fileName, string styles = "<styles/>")
 		{
-			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), fileName);
+			string path = Path.Combine(Path.GetTempPath(), "PackageExplorer.Tests", Guid.NewGuid().ToString("N"), fileName);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			MemoryStream image = new MemoryStream();
 			new Bitmap(2, 2).Save(image, ImageFormat.Png);

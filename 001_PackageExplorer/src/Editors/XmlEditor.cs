@@ -41,10 +41,11 @@ namespace PackageExplorer.Editors
         }
 
         /// <summary>
-        /// An external part has no stream, and so no text.
+        /// An external part has no stream, and so no text to edit.
         /// </summary>
         public override void LoadFromStream(Stream stream)
         {
+            _textBox.ReadOnly = (stream == null);
             if (stream != null)
             {
                 using (StreamReader reader = new StreamReader(stream))
