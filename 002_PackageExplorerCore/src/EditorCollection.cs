@@ -38,13 +38,13 @@ namespace PackageExplorer.Core
 
 			if (part.IsInternal)
 			{
-				string contentType = ((InternalDocumentPart)part).ContentType;
+				InternalDocumentPart internalPart = (InternalDocumentPart)part;
 
-				if (contentType.StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+				if (internalPart.ContentType.StartsWith("image/", StringComparison.OrdinalIgnoreCase))
 				{
 					editorID = SystemGuids.ImageEditor;
 				}
-				else if (contentType.EndsWith("xml", StringComparison.OrdinalIgnoreCase))
+				else if (internalPart.IsXml)
 				{
 					editorID = SystemGuids.XmlEditor;
 				}

@@ -38,6 +38,15 @@ namespace PackageExplorer.Core
 			get { return _packagePart.ContentType; }
 		}
 
+		/// <summary>
+		/// An XML part is one whose content type ends in "xml", such as application/xml or
+		/// application/vnd.openxmlformats-package.core-properties+xml.
+		/// </summary>
+		internal bool IsXml
+		{
+			get { return ContentType.EndsWith("xml", StringComparison.OrdinalIgnoreCase); }
+		}
+
 		internal PackagePart InnerPackagePart
 		{
 			get { return _packagePart; }

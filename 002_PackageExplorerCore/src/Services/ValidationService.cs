@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -42,7 +41,7 @@ namespace PackageExplorer.Core.Services
 					continue;
 				}
 
-				if (((InternalDocumentPart)part).ContentType.EndsWith("xml", StringComparison.OrdinalIgnoreCase))
+				if (((InternalDocumentPart)part).IsXml)
 				{
 					XmlReaderSettings settings = new XmlReaderSettings();
 					settings.XmlResolver = null;
