@@ -213,6 +213,9 @@ namespace PackageExplorer.Tests
 		/// </summary>
 		public static string[] AnswerFileDialog(string fileNames)
 		{
+			// Mono's dialog falls back to the desktop folder where the folder it remembers is gone,
+			// and will not accept while that is missing too.
+			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 			string[] fileType = new string[1];
 			AnswerDialog(dialog =>
 			{
