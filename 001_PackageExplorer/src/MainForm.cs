@@ -176,6 +176,7 @@ namespace PackageExplorer {
         protected override void OnClosed(EventArgs e) {
             var state = (this.WindowState == FormWindowState.Minimized) ? FormWindowState.Normal : this.WindowState;    // avoid setting minimized since that would just be weird
             PackageExplorer.Properties.Settings.Default.WindowState = state;
+            base.OnClosed(e);
         }
         
         private void Editors_ItemAdded(object sender, ItemEventArgs<Editor> e) {
@@ -227,7 +228,7 @@ namespace PackageExplorer {
             extension = extension.ToLower();
             // filter index is a deliberately weirdly-one-based index
             for (int i = 0; i < _fileFilters.Count-1; i++) {    // ignore the last filter, "All files", when searching
-                if (_fileFilters[i].Filter.Contains(extension)) {
+                if (Array.IndexOf(_fileFilters[i].Filter.Split(';'), "*" + extension) >= 0) {
                     // For example, ".dotx" is not in entry 0 but is in entry 1, so this returns 2.
                     result = i + 1; // vagaries of filter index
                     break;

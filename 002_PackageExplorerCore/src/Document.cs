@@ -202,15 +202,15 @@ namespace PackageExplorer.Core
 		#region Save, SaveAst
 
 		/// <summary>
-		/// Returns the dirty state read after the editors were saved, so true means there was
-		/// something to save. Returns false when an editor refuses to save.
+		/// Returns true only when there was something to save and it was written. Returns false
+		/// when an editor refuses to save, the save is cancelled or the write fails.
 		/// </summary>
 		public bool Save()
 		{
 			//we have to save all open editors before we can check if this document is dirty.
 			if (SaveOpenEditors())
 			{
-				bool retVal = IsDirty;
+				bool retVal = false;
 
 				if (IsDirty)
 				{
@@ -219,7 +219,7 @@ namespace PackageExplorer.Core
 
 					if (!cancelArgs.Cancel)
 					{
-						SaveInternal(_path);
+						retVal = SaveInternal(_path);
 						OnItemChanged(new ItemEventArgs<ItemBase>(this));
 					}
 				}
@@ -233,7 +233,10 @@ namespace PackageExplorer.Core
 		public bool SaveAs(string path)
 		{
 			//we have to save all open editors before we can check if this document is dirty.
-			SaveOpenEditors();
+			if (!SaveOpenEditors())
+			{
+				return false;
+			}
 
 			bool retVal = false;
 
@@ -246,11 +249,11 @@ namespace PackageExplorer.Core
 				CancelEventArgs cancelArgs = new CancelEventArgs();
 				OnSaving(cancelArgs);
 
-				if (!cancelArgs.Cancel)
+				if (!cancelArgs.Cancel && SaveInternal(path))
 				{
-					SaveInternal(path);
-					// The path changes only after the write, and Title and Path listeners are
-					// notified because Filename derives from it.
+					// The path changes only after a successful write, and Title and Path listeners
+					// are notified because Filename derives from it.
+					retVal = true;
 					_path = path;
 					OnPropertyChanged(new PropertyChangedEventArgs("Title"));
 					OnPropertyChanged(new PropertyChangedEventArgs("Path"));
@@ -495,10 +498,9 @@ namespace PackageExplorer.Core
 		private bool SaveInternal(string path)
 		{
 			bool retVal = false;
-			CancelEventArgs cancelArgs = new CancelEventArgs();
-			OnSaving(cancelArgs);
 
-			if (!cancelArgs.Cancel && SavePackage(path))
+			// Save and SaveAs raise Saving before they come here.
+			if (SavePackage(path))
 			{
 				_isDirty = false;
 				retVal = true;

@@ -197,6 +197,12 @@ namespace PackageExplorer.Tests
 				Assert.Equal(copy, document.Path);
 				Assert.Equal("copy.dotx", Tree(form).Nodes[0].Text);
 				Assert.Equal("Saved", Start.Title(copy));
+
+				// A write that fails keeps the path; one that succeeds returns true.
+				Assert.False(document.SaveAs(Path.Combine(Path.GetDirectoryName(path), "missing", "copy.dotx")));
+				Assert.Equal(copy, document.Path);
+				Assert.Equal("copy.dotx", Tree(form).Nodes[0].Text);
+				Assert.True(document.SaveAs(path));
 			});
 		}
 
@@ -303,6 +309,16 @@ namespace PackageExplorer.Tests
 				Start.Handle(explorer, "CloseMenuItem_Click", null, EventArgs.Empty);
 				Assert.Empty(tree.Nodes);
 				Assert.Equal("Closed", Start.Title(path));
+
+				// When the file can't be written, Yes keeps the document open with its changes.
+				document = Core.Application.Instance.Documents.Open(path);
+				document.Properties.Title = "Unsaved";
+				tree.SelectedNode = tree.Nodes[0];
+				Directory.Delete(Path.GetDirectoryName(path), true);
+				answers.Replies.Enqueue(DialogResult.Yes);
+				Start.Handle(explorer, "CloseMenuItem_Click", null, EventArgs.Empty);
+				Assert.Single(tree.Nodes);
+				Assert.True(document.IsDirty);
 			});
 		}
 

@@ -22,7 +22,7 @@ namespace PackageExplorer.Editors
             _hexTextBox.Multiline = true;
             _hexTextBox.ReadOnly = true;
             _hexTextBox.BackColor = Color.White;
-            _hexTextBox.Font = new Font("Lucinda Console", 12);
+            _hexTextBox.Font = new Font("Lucida Console", 12);
             _hexTextBox.ScrollBars = ScrollBars.Both;
 
             this.Controls.Add(_hexTextBox);        
@@ -44,8 +44,11 @@ namespace PackageExplorer.Editors
                 while (read > 0)
                 {
                     // BitConverter writes each chunk as "AB-CD-EF", with no dash after the last
-                    // byte. Consecutive chunks are therefore joined without a dash at every
-                    // 1024-byte boundary.
+                    // byte, so a dash goes between consecutive chunks.
+                    if (text.Length > 0)
+                    {
+                        text.Append('-');
+                    }
                     text.Append(BitConverter.ToString(buffer, 0, read));
 
                     read = reader.Read(buffer, 0, size);

@@ -33,8 +33,8 @@ namespace PackageExplorer.Editors
             {
                 _tempPath = Path.GetTempFileName();
                 // Swaps the last three characters, the "tmp" extension, for "xml" so the browser
-                // treats the file as XML. The zero-length file GetTempFileName created is left
-                // behind under its original name.
+                // treats the file as XML. The zero-length file GetTempFileName created keeps the
+                // name taken until the editor closes.
                 _tempPath = _tempPath.Substring(0, _tempPath.Length - 3) + "xml";
 
                 var document = new System.Xml.XmlDocument();
@@ -54,10 +54,11 @@ namespace PackageExplorer.Editors
         protected override void OnClosed(EventArgs e)
         {
             // File.Exists returns false for a null path, so an editor that never wrote a temp file
-            // closes normally.
+            // closes normally. The ".tmp" file GetTempFileName made goes with the ".xml" one.
             if (File.Exists(_tempPath))
             {
                 File.Delete(_tempPath);
+                File.Delete(Path.ChangeExtension(_tempPath, "tmp"));
             }
 
             base.OnClosed(e);
