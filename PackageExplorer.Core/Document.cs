@@ -199,7 +199,7 @@ namespace PackageExplorer.Core
 			validationService.Validate(this);
 		}
 
-		#region Save, SaveAst
+		#region Save, SaveAs
 
 		/// <summary>
 		/// Returns true only when there was something to save and it was written. Returns false

@@ -30,9 +30,7 @@ namespace PackageExplorer.Editors
         {
             // An image made with Image.FromStream needs its stream to stay open for as long as the
             // image is used.
-            Image image = Image.FromStream(stream);
-            
-            _pictureBox.Image = image;
+            _pictureBox.Image = Image.FromStream(stream);
         }
     }
 }

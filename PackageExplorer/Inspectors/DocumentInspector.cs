@@ -309,11 +309,11 @@ namespace PackageExplorer.Inspectors
                                 // Copies in 1 KB blocks until Read returns 0; each Write uses the
                                 // byte count actually read, so a short final block is not padded.
                                 byte[] block = new byte[1024];
-                                int bytesRead = stream.Read(block, 0, 1024);
+                                int bytesRead = stream.Read(block, 0, block.Length);
                                 while (bytesRead > 0)
                                 {
                                     fileStream.Write(block, 0, bytesRead);
-                                    bytesRead = stream.Read(block, 0, 1024);
+                                    bytesRead = stream.Read(block, 0, block.Length);
                                 }
                             }
                         }
